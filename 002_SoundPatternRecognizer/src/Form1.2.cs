@@ -97,8 +97,8 @@ namespace SoundPatternRecognizer
         {
             // Sorts by the number after the first three characters, so COM10 comes after COM2
             // rather than before it. Names of three characters or fewer sort last with key 999, as
-            // do numbers of zero or less.
-            return (SerialPort.GetPortNames().OrderBy(a => a.Length > 3 && int.Parse(a.Substring(3)) == -1 ? 0 : a.Length > 3 && int.Parse(a.Substring(3)) > 0 ? int.Parse(a.Substring(3)) : 999)).ToArray();
+            // do numbers of zero or less and names such as /dev/ttyUSB0 whose rest is no number.
+            return (SerialPort.GetPortNames().OrderBy(a => a.Length > 3 && int.TryParse(a.Substring(3), out int n) ? (n == -1 ? 0 : n > 0 ? n : 999) : 999)).ToArray();
         }
 
         string SelectPort(IEnumerable<string> PreviousPortNames, string CurrentSelection, bool PortOpen)
@@ -378,7 +378,7 @@ namespace SoundPatternRecognizer
             fileData[TextResources.intensity_column] = Convert.ToDouble(scoreMaskedBox.Text);
 
             dtSound.Rows.Add(fileData);
-            dataGrid.DataSource = ds.Tables[TextResources.table];
+            dataGrid.DataSource = Results.Tables[TextResources.table];
 
             recordCount = dtSound.Rows.Count;
 

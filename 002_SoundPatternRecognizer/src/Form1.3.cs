@@ -70,6 +70,16 @@ namespace SoundPatternRecognizer
             }
         }
 
+        // Closes a recording's open wave file, so that its header is written and the file is complete.
+        private void FinalizeWaveFile()
+        {
+            if (waveWriter != null)
+            {
+                waveWriter.Close();
+                waveWriter = null;
+            }
+        }
+
         private void BrowseFolder(object sender, EventArgs e)
         {
             DialogResult result = folderDialog.ShowDialog();
@@ -115,10 +125,10 @@ namespace SoundPatternRecognizer
             recordCount--;
             // selectedRow comes from the last mouse-down hit test and is -1 when the click missed
             // a row, so indexing Rows with it then throws.
-            double b = Convert.ToDouble(dataGrid.Rows[selectedRow].Cells["cycles"].Value);
+            double b = Convert.ToDouble(dataGrid.Rows[selectedRow].Cells[TextResources.intensity_column].Value);
             double c = Convert.ToDouble(meanTextBox.Text);
-            // The mean is rebuilt from the old mean times the old count minus the removed cycles
-            // value. Example: mean 10 over 4 rows with cycles 6 removed gives (40 - 6) / 3 =
+            // The mean is rebuilt from the old mean times the old count minus the removed intensity
+            // value. Example: mean 10 over 4 rows with intensity 6 removed gives (40 - 6) / 3 =
             // 11.333. When only one row was counted, the divisor is zero and the result is not a
             // finite number.
             double d = System.Math.Round(((c * upTotal) - b) / recordCount, 3);

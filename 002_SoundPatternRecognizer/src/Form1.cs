@@ -512,5 +512,42 @@ namespace SoundPatternRecognizer
                 AppendLog(LogMsgType.Incoming, ToHexString(buffer));
             }
         }
+
+        const string LOG_CLEARED_MESSAGE = "Log cleared {0}\n";
+
+        // Shows the port's input lines in the pin boxes.
+        private void UpdatePinStates()
+        {
+            checkBoxCd.Checked = serialPort.CDHolding;
+            checkBoxDsr.Checked = serialPort.DsrHolding;
+            checkBoxCts.Checked = serialPort.CtsHolding;
+        }
+
+        private void ProcessEnterKey()
+        {
+            SendData();
+        }
+
+        // Appends one message to its owner's log in the colour of its type and scrolls to it.
+        class LogAppender
+        {
+            public LogMsgType MsgType;
+            public string Message;
+            public Form1 Owner;
+
+            public void AppendMessage(object sender, EventArgs e)
+            {
+                RichTextBox log = Owner.logTextBox;
+                log.SelectionStart = log.TextLength;
+                log.SelectionColor = Owner.traceColors[(int)MsgType];
+                log.AppendText(Message);
+                log.ScrollToCaret();
+            }
+        }
     }
+
+    // In the order of Form1.traceColors.
+    public enum LogMsgType { Incoming, Outgoing, Normal, Warning, Error }
+
+    public enum DataMode { Text, Hex }
 }
