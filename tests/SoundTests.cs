@@ -10,7 +10,7 @@ namespace Tests
 {
     public class SoundTests
     {
-        // Does what File > Open does once the dialog has given the file.
+        // Analyses a file as a finished recording does, keeping earlier rows (File > Open clears them first).
         private static void Analyze(Window window, string path)
         {
             FileStream stream = File.OpenRead(path);
