@@ -14,15 +14,15 @@ namespace Tests
     public class DeviceTests
     {
         private const string Port = "/dev/ttyUSB0";
+        private static readonly string DeviceFile = Environment.GetEnvironmentVariable("SERIAL_STANDIN_OUT");
 
         // What the device has received after the first start bytes, once count bytes are there
         // and a little longer, so that anything sent beyond them shows too.
         private static byte[] Received(int start, int count)
         {
-            string path = Environment.GetEnvironmentVariable("SERIAL_STANDIN_OUT");
-            for (int i = 0; i < 50 && new FileInfo(path).Length < start + count; i++) Thread.Sleep(100);
+            for (int i = 0; i < 50 && new FileInfo(DeviceFile).Length < start + count; i++) Thread.Sleep(100);
             Thread.Sleep(300);
-            return File.ReadAllBytes(path).Skip(start).ToArray();
+            return File.ReadAllBytes(DeviceFile).Skip(start).ToArray();
         }
 
         [Fact]
@@ -39,7 +39,7 @@ namespace Tests
 
                 var sendBox = window.Get<TextBox>("sendBox");
                 var log = window.Get<RichTextBox>("logTextBox");
-                int start = (int)new FileInfo(Environment.GetEnvironmentVariable("SERIAL_STANDIN_OUT")).Length;
+                int start = (int)new FileInfo(DeviceFile).Length;
                 sendBox.Text = "Hello rig";
                 window.Get<Button>("sendButton").PerformClick();
                 sendBox.Text = "H";
