@@ -19,8 +19,13 @@ namespace Tests
             using (var bitmap = new Bitmap(200, 101))
             {
                 parent.Controls.Add(graph);
+                graph.Wave = null;
                 graph.Wave = wave;
+                // An opacity above 100 is taken as 100, and a Paint handler draws after the wave.
+                graph.Opacity = 250;
+                graph.Paint += (sender, e) => e.Graphics.FillRectangle(Brushes.Red, 199, 0, 1, 1);
                 graph.DrawToBitmap(bitmap, new Rectangle(Point.Empty, bitmap.Size));
+                Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(199, 0).ToArgb());
 
                 Func<int, int, bool> inked = (x, y) => bitmap.GetPixel(x, y).ToArgb() == Color.Black.ToArgb();
                 Assert.True(inked(150, 0) || inked(150, 1), "trough at the top row");

@@ -41,7 +41,7 @@ namespace WaveGraphDLL
             set
             {
                 wave = value;
-                WaveAverage = wave.Length > 0 ? (int)Math.Round(wave.Average()) : 0;
+                WaveAverage = wave != null && wave.Length > 0 ? (int)Math.Round(wave.Average()) : 0;
                 // Invalidating the parent's area makes the parent repaint what lies behind this
                 // control before it is drawn again.
                 if (!(Parent == null)) Parent.Invalidate(Bounds, true);
@@ -87,7 +87,7 @@ namespace WaveGraphDLL
                 Rectangle r = new Rectangle(0, 0, this.Width - 1, this.Height - 1);
                 Color bg = Parent.BackColor;
                 // Maps percent to alpha, e.g. opacity 50 gives 50 * 255 / 100 = 127.
-                this.alpha = opacity * 255 / 100;
+                this.alpha = Opacity * 255 / 100;
                 SolidBrush bgColor;
                 // While dragging, the parent does not repaint behind the control, so the back
                 // colour is blended with the parent colour by hand and filled fully opaque.
@@ -171,7 +171,6 @@ namespace WaveGraphDLL
                     }
                 pen.Dispose();
                 bgColor.Dispose();
-                g.Dispose();
                 base.OnPaint(e);
             }
         }
