@@ -177,9 +177,10 @@ namespace SoundPatternRecognizer
 
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
+                FileStream fileStream = null;
                 try
                 {
-                    FileStream fileStream = File.OpenRead(openFileDialog.FileName);
+                    fileStream = File.OpenRead(openFileDialog.FileName);
                     WaveReaderDLL.WaveReader waveReader = new WaveReaderDLL.WaveReader(fileStream);
                     sampleRateTextBox.Text = waveReader.SampleRate.ToString();
                     byteRateTextBox.Text = waveReader.AverageBytesPerSecond.ToString();
@@ -204,6 +205,8 @@ namespace SoundPatternRecognizer
                 {
                     DialogResult dr = System.Windows.Forms.MessageBox.Show("Cant open wav file" + ex.Message);
                 }
+                // AnalyzeWave closes the stream; this closes it when reading or analysing failed.
+                finally { if (fileStream != null) fileStream.Close(); }
             }
         }
 
@@ -536,9 +539,10 @@ namespace SoundPatternRecognizer
                 progressBar.Value = 0;
             }
 
+            FileStream fileStream = null;
             try
             {
-                FileStream fileStream = File.OpenRead(outputPath);
+                fileStream = File.OpenRead(outputPath);
                 WaveReaderDLL.WaveReader waveReader = new WaveReaderDLL.WaveReader(fileStream);
                 sampleRateTextBox.Text = waveReader.SampleRate.ToString();
                 byteRateTextBox.Text = waveReader.AverageBytesPerSecond.ToString();
@@ -555,6 +559,7 @@ namespace SoundPatternRecognizer
             {
                 DialogResult dr = System.Windows.Forms.MessageBox.Show("Cant open wav file" + ex.Message);
             }
+            finally { if (fileStream != null) fileStream.Close(); }
         }
 
 
