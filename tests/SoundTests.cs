@@ -69,6 +69,15 @@ namespace Tests
                 window.Call("RemoveRowAndRecalculate", null, EventArgs.Empty);
                 Assert.Equal(1, grid.Rows.Count);
                 Assert.Equal("0.001", window.Get<TextBox>("meanTextBox").Text);
+
+                // A click below the rows removes nothing; removing the last row leaves no mean.
+                window.Call("SelectGridRow", grid, new MouseEventArgs(MouseButtons.Left, 1, 5, grid.Height - 5, 0));
+                window.Call("RemoveRowAndRecalculate", null, EventArgs.Empty);
+                Assert.Equal(1, grid.Rows.Count);
+                window.Call("SelectGridRow", grid, new MouseEventArgs(MouseButtons.Left, 1, cell0.X + 2, cell0.Y + 2, 0));
+                window.Call("RemoveRowAndRecalculate", null, EventArgs.Empty);
+                Assert.Equal(0, grid.Rows.Count);
+                Assert.Equal("", window.Get<TextBox>("meanTextBox").Text);
             }
         }
 

@@ -119,20 +119,20 @@ namespace SoundPatternRecognizer
 
         private void RemoveRowAndRecalculate(object sender, EventArgs e)
         {
+            // selectedRow comes from the last mouse-down hit test and is -1 when the click missed
+            // a row; then, or when no such row is left, nothing is removed.
+            if (selectedRow < 0 || selectedRow >= dataGrid.Rows.Count) return;
             // The count before the decrement is the divisor the current mean was built from, so it
             // must be read first.
             int upTotal = recordCount;
             recordCount--;
-            // selectedRow comes from the last mouse-down hit test and is -1 when the click missed
-            // a row, so indexing Rows with it then throws.
             double b = Convert.ToDouble(dataGrid.Rows[selectedRow].Cells[TextResources.intensity_column].Value);
             double c = Convert.ToDouble(meanTextBox.Text);
             // The mean is rebuilt from the old mean times the old count minus the removed intensity
             // value. Example: mean 10 over 4 rows with intensity 6 removed gives (40 - 6) / 3 =
-            // 11.333. When only one row was counted, the divisor is zero and the result is not a
-            // finite number.
+            // 11.333. When the last counted row goes, there is no mean and the box is emptied.
             double d = System.Math.Round(((c * upTotal) - b) / recordCount, 3);
-            meanTextBox.Text = d.ToString();
+            meanTextBox.Text = recordCount > 0 ? d.ToString() : "";
             if (dataGrid.CurrentCell != null)
             {
                 dataGrid.Rows.Remove(dataGrid.CurrentRow);
