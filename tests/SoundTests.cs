@@ -82,6 +82,19 @@ namespace Tests
         }
 
         [Fact]
+        public void RecordingDoesNotStartWithoutADelay()
+        {
+            using (var window = new Window())
+            {
+                var record = window.Get<CheckBox>("autoScrollCheck");
+                window.Get<MaskedTextBox>("delayTextBox").Text = "";
+                record.Checked = true;
+                Assert.False(record.Checked);
+                Assert.False(window.Get<Button>("analyzeButton").Enabled);
+            }
+        }
+
+        [Fact]
         public void AFileThatIsNotAWaveIsRefused()
         {
             string path = Path.GetTempFileName();

@@ -10,13 +10,16 @@ namespace SoundPatternRecognizer
             CheckBox checkBox = (CheckBox)sender;
             if (checkBox.Checked == true)
             {
+                // An empty, non-numeric or negative delay unchecks the box and changes nothing else.
+                int delay;
+                if (!int.TryParse(delayTextBox.Text, out delay) || delay < 0)
+                {
+                    checkBox.Checked = false;
+                    return;
+                }
                 outputPath = pathTextBox.Text + "\\" + fileNameTextBox2.Text;
                 ClearGraph();
 
-
-                // Convert.ToInt16 throws on empty or non-numeric text and limits the delay to
-                // 32767 ms.
-                int delay = Convert.ToInt16(delayTextBox.Text);
 
                 // The recorder and WAV writer are created only when none exists, so a second
                 // toggle reuses the open file and the new path is not used.
@@ -51,8 +54,8 @@ namespace SoundPatternRecognizer
                 {
                     tabs.SelectedTab = serialTab;
                     DialogResult dr = MessageBox.Show(this, "Device currently not connected"+"\r\n"+"Please Connect USB Cable Again", "Error System", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    // Returning here leaves the box checked and recording running, and
-                    // analyzeButton keeps its state.
+                    // Unchecking stops the recording that has already begun and resets the box.
+                    checkBox.Checked = false;
                     return;
                 }
                 analyzeButton.Enabled = false;
@@ -62,11 +65,12 @@ namespace SoundPatternRecognizer
                 checkBox.Text = "Start Record";
                 checkBox.BackColor = System.Drawing.Color.Lime;
 
+                // Play is enabled only when a recording was stopped.
                 if (recorder != null)
                 {
                     StopRecording();
+                    analyzeButton.Enabled = true;
                 }
-                analyzeButton.Enabled = true;
             }
         }
 
