@@ -203,10 +203,11 @@ namespace SoundPatternRecognizer
 
         private void RunOnUiThread()
         {
-            // PinChanged is raised on a serial-port worker thread, so the update is marshalled
-            // onto the UI thread. Invoke waits until UpdatePinStates has finished. When called
-            // from the UI thread, as OnConnectClicked does, the delegate simply runs in place.
-            this.Invoke(new ThreadStart(UpdatePinStates));
+            // PinChanged is raised on a serial-port worker thread, so the update is posted to the
+            // UI thread without waiting: closing the port on the UI thread waits for that worker.
+            // When called from the UI thread, as OnConnectClicked does, it runs in place.
+            if (this.InvokeRequired) this.BeginInvoke(new ThreadStart(UpdatePinStates));
+            else UpdatePinStates();
         }
 
         private void SavePortSettings()
@@ -328,9 +329,10 @@ namespace SoundPatternRecognizer
             outputText.Message = msg;
             outputText.Owner = this;
             // AppendLog is called both from the UI thread and from the DataReceived worker thread.
-            // Invoke routes every append through the log box's thread and returns only after the
-            // text has been added.
-            logTextBox.Invoke(new EventHandler(outputText.AppendMessage));
+            // The worker posts its append to the log box's thread without waiting, since closing
+            // the port on the UI thread waits for that worker. On the UI thread it runs in place.
+            if (logTextBox.InvokeRequired) logTextBox.BeginInvoke(new EventHandler(outputText.AppendMessage));
+            else outputText.AppendMessage(logTextBox, EventArgs.Empty);
         }
 
         byte[] ParseHexString(string s)
