@@ -265,7 +265,9 @@ namespace SoundPatternRecognizer
             {
                 DialogResult result = MessageBox.Show(this,"BM_NO_COM_PORTS_INSTALLED",
                                          "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                Close();
+                // Called from the constructor: the form closes once it is loaded, as closing it
+                // before it is shown would dispose it under Application.Run.
+                Load += (sender, e) => Close();
             } 
         }
 
