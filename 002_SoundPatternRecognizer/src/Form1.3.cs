@@ -170,6 +170,7 @@ namespace SoundPatternRecognizer
         private void HidePagesTab(object sender, EventArgs e)
         {
             tabs.TabPages.Remove(pagesTab);
+            pagesTabShown = 0;
         }
 
         private void OnPagesPanelPaint(object sender, PaintEventArgs e)
@@ -179,8 +180,8 @@ namespace SoundPatternRecognizer
 
         private void TogglePagesTab(object sender, EventArgs e)
         {
-            // 0 means hidden and 1 means shown. The flag must track the page, since removing it
-            // elsewhere does not reset the flag.
+            // 0 means hidden and 1 means shown. The flag must track the page, so removing it
+            // elsewhere resets the flag too.
             if (pagesTabShown == 0)
             {
                 int tabCounts = tabs.TabPages.Count;

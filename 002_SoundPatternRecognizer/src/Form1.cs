@@ -52,7 +52,8 @@ namespace SoundPatternRecognizer
         public DateTime currentLicenceDate;
         bool enterPressed;
         int pagesTabShown;
-        int serialTabShown;
+        // The serial tab is shown at start.
+        int serialTabShown = 1;
 
         private IContainer components;
         private OpenFileDialog openFileDialog;
@@ -394,6 +395,7 @@ namespace SoundPatternRecognizer
             // is removed.
             AppendLog(LogMsgType.Normal, string.Format(LOG_CLEARED_MESSAGE, DateTime.Now));
             tabs.TabPages.Remove(serialTab);
+            serialTabShown = 0;
         }
 
         private void OnFormClosing(object sender, FormClosingEventArgs e)
