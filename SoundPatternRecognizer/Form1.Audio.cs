@@ -198,7 +198,7 @@ namespace SoundPatternRecognizer
                     // Must follow AnalyzeWave, which fills both peak time boxes that this parses.
                     peakDifferenceBox.Text = Math.Abs(Convert.ToDouble(secondPeakTimeBox.Text) - Convert.ToDouble(firstPeakTimeBox.Text)).ToString();
 
-                    analyzeButton.Enabled = true;
+                    playButton.Enabled = true;
 
                 }
                 catch (Exception ex)
@@ -546,7 +546,7 @@ namespace SoundPatternRecognizer
                 WaveReaderDLL.WaveReader waveReader = new WaveReaderDLL.WaveReader(fileStream);
                 sampleRateTextBox.Text = waveReader.SampleRate.ToString();
                 byteRateTextBox.Text = waveReader.AverageBytesPerSecond.ToString();
-                fileNameTextBox.Text = fileNameTextBox2.Text;
+                fileNameTextBox.Text = recordFileNameTextBox.Text;
                 channelsTextBox.Text = waveReader.NumberOfChannels.ToString();
                 durationTextBox.Text = waveReader.TimeLength.ToString();
                 statusLabel.Text = TextResources.lbl_drawing;

@@ -38,17 +38,17 @@ namespace SoundPatternRecognizer
             mainMenu.Items.AddRange(new ToolStripItem[] { fileMenuItem, editMenuItem, viewMenuItem, helpMenuItem });
 
             tabs = new TabControl { Dock = DockStyle.Fill };
-            connectionTab = new TabPage("Sound");
+            soundTab = new TabPage("Sound");
             serialTab = new TabPage("Serial");
             pagesTab = new TabPage("Pages");
-            tabs.TabPages.AddRange(new[] { connectionTab, serialTab });
-            connectionTab.Enter += OnDataPanelLoad;
+            tabs.TabPages.AddRange(new[] { soundTab, serialTab });
+            soundTab.Enter += OnDataPanelLoad;
             serialTab.Enter += OnSettingsPanelLoad;
             serialTab.Leave += OnSerialTabLeave;
             pagesTab.Paint += OnPagesPanelPaint;
 
             // Sound tab: file details
-            inputGroup = Place(connectionTab, new GroupBox(), "Wave file", 8, 8, 300, 160);
+            inputGroup = Place(soundTab, new GroupBox(), "Wave file", 8, 8, 300, 160);
             sampleLabel = Place(inputGroup, new Label(), "Sample rate", 8, 22, 90);
             sampleRateTextBox = Place(inputGroup, new TextBox { ReadOnly = true }, null, 100, 20, 190);
             Place(inputGroup, new Label(), "Byte rate", 8, 49, 90);
@@ -62,7 +62,7 @@ namespace SoundPatternRecognizer
             fileNameTextBox = Place(inputGroup, new TextBox { ReadOnly = true }, null, 100, 128, 190);
 
             // Sound tab: preset and its reference values
-            GroupBox presetGroup = Place(connectionTab, new GroupBox(), "Preset", 8, 172, 300, 134);
+            GroupBox presetGroup = Place(soundTab, new GroupBox(), "Preset", 8, 172, 300, 134);
             presetComboBox = Place(presetGroup, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, null, 8, 20, 282);
             presetComboBox.Items.AddRange(new object[] { "Preset 0", "Preset 1", "Preset 2", "Preset 3" });
             presetComboBox.SelectedIndexChanged += OnPresetChanged;
@@ -74,7 +74,7 @@ namespace SoundPatternRecognizer
             noteTextBox = Place(presetGroup, new TextBox(), null, 100, 103, 190);
 
             // Sound tab: peaks, score and mean
-            GroupBox peakGroup = Place(connectionTab, new GroupBox(), "Peaks", 8, 310, 300, 160);
+            GroupBox peakGroup = Place(soundTab, new GroupBox(), "Peaks", 8, 310, 300, 160);
             Place(peakGroup, new Label(), "First peak (s)", 8, 22, 100);
             firstPeakTimeBox = Place(peakGroup, new MaskedTextBox { ReadOnly = true }, "---", 110, 20, 180);
             Place(peakGroup, new Label(), "Second peak (s)", 8, 49, 100);
@@ -87,31 +87,31 @@ namespace SoundPatternRecognizer
             meanTextBox = Place(peakGroup, new TextBox { ReadOnly = true }, null, 110, 128, 180);
 
             // Sound tab: recording, playing and the companion program
-            GroupBox recordGroup = Place(connectionTab, new GroupBox(), "Record", 8, 474, 300, 190);
+            GroupBox recordGroup = Place(soundTab, new GroupBox(), "Record", 8, 474, 300, 190);
             folderLabel = Place(recordGroup, new Label(), "Folder", 8, 22, 70);
             pathTextBox = Place(recordGroup, new TextBox(), null, 80, 20, 170);
             browseButton = Place(recordGroup, new Button(), "...", 254, 19, 36);
             browseButton.Click += BrowseFolder;
             toolTip.SetToolTip(browseButton, "Folder for recordings");
             fileNameLabel = Place(recordGroup, new Label(), "File name", 8, 49, 70);
-            fileNameTextBox2 = Place(recordGroup, new TextBox(), "sound.wav", 80, 47, 210);
-            thresholdLabel = Place(recordGroup, new Label(), "Delay (ms)", 8, 76, 70);
+            recordFileNameTextBox = Place(recordGroup, new TextBox(), "sound.wav", 80, 47, 210);
+            delayLabel = Place(recordGroup, new Label(), "Delay (ms)", 8, 76, 70);
             delayTextBox = Place(recordGroup, new MaskedTextBox(), "1000", 80, 74, 210);
-            autoScrollCheck = Place(recordGroup, new CheckBox { Appearance = Appearance.Button, TextAlign = ContentAlignment.MiddleCenter, BackColor = Color.Lime }, "Start Record", 8, 102, 92, 28);
-            autoScrollCheck.CheckedChanged += ToggleRecording;
-            analyzeButton = Place(recordGroup, new Button { Enabled = false }, "Play", 104, 102, 90, 28);
-            analyzeButton.Click += OnPlayClick;
-            calibrateButton = Place(recordGroup, new Button(), "Companion", 198, 102, 92, 28);
-            calibrateButton.Click += LaunchStartupFile;
+            recordCheckBox = Place(recordGroup, new CheckBox { Appearance = Appearance.Button, TextAlign = ContentAlignment.MiddleCenter, BackColor = Color.Lime }, "Start Record", 8, 102, 92, 28);
+            recordCheckBox.CheckedChanged += ToggleRecording;
+            playButton = Place(recordGroup, new Button { Enabled = false }, "Play", 104, 102, 90, 28);
+            playButton.Click += OnPlayClick;
+            companionButton = Place(recordGroup, new Button(), "Companion", 198, 102, 92, 28);
+            companionButton.Click += LaunchStartupFile;
             progressBar = Place(recordGroup, new ProgressBar(), null, 8, 136, 282, 18);
             statusLabel = Place(recordGroup, new Label(), "", 8, 160, 282);
 
             // Sound tab: graph and results
-            graphPanel = Place(connectionTab, new Panel(), null, 316, 8, 660, 420);
+            graphPanel = Place(soundTab, new Panel(), null, 316, 8, 660, 420);
             graphPanel.Paint += OnRecordPanelPaint;
             graphControl = new ZedGraphControl { Dock = DockStyle.Fill };
             graphPanel.Controls.Add(graphControl);
-            dataGrid = Place(connectionTab, new DataGridView
+            dataGrid = Place(soundTab, new DataGridView
             {
                 ReadOnly = true,
                 AllowUserToAddRows = false,
@@ -171,8 +171,8 @@ namespace SoundPatternRecognizer
             sendBox.KeyPress += OnKeyPressFilter;
             sendButton = Place(serialTab, new Button(), "Send", 784, 634, 90, 26);
             sendButton.Click += OnSendClicked;
-            clearSendButton = Place(serialTab, new Button(), "Close log", 880, 634, 96, 26);
-            clearSendButton.Click += OnLogTabClosed;
+            closeLogButton = Place(serialTab, new Button(), "Close log", 880, 634, 96, 26);
+            closeLogButton.Click += OnLogTabClosed;
 
             // Pages tab
             gainGroup = Place(pagesTab, new GroupBox(), "Gain", 8, 8, 300, 80);

@@ -17,7 +17,7 @@ namespace SoundPatternRecognizer
                     checkBox.Checked = false;
                     return;
                 }
-                outputPath = pathTextBox.Text + "\\" + fileNameTextBox2.Text;
+                outputPath = pathTextBox.Text + "\\" + recordFileNameTextBox.Text;
                 ClearGraph();
 
 
@@ -58,7 +58,7 @@ namespace SoundPatternRecognizer
                     checkBox.Checked = false;
                     return;
                 }
-                analyzeButton.Enabled = false;
+                playButton.Enabled = false;
             }
             else    // not checked
             {
@@ -69,7 +69,7 @@ namespace SoundPatternRecognizer
                 if (recorder != null)
                 {
                     StopRecording();
-                    analyzeButton.Enabled = true;
+                    playButton.Enabled = true;
                 }
             }
         }

@@ -100,9 +100,9 @@ namespace Tests
             File.Delete(speaker);
             using (var window = new Window())
             {
-                window.Get<TabControl>("tabs").SelectedTab = window.Get<TabPage>("connectionTab");
+                window.Get<TabControl>("tabs").SelectedTab = window.Get<TabPage>("soundTab");
                 window.Set("outputPath", wave);
-                var play = window.Get<Button>("analyzeButton");
+                var play = window.Get<Button>("playButton");
                 play.Enabled = true;
                 play.PerformClick();
             }

@@ -86,11 +86,11 @@ namespace Tests
         {
             using (var window = new Window())
             {
-                var record = window.Get<CheckBox>("autoScrollCheck");
+                var record = window.Get<CheckBox>("recordCheckBox");
                 window.Get<MaskedTextBox>("delayTextBox").Text = "";
                 record.Checked = true;
                 Assert.False(record.Checked);
-                Assert.False(window.Get<Button>("analyzeButton").Enabled);
+                Assert.False(window.Get<Button>("playButton").Enabled);
             }
         }
 
@@ -134,7 +134,7 @@ namespace Tests
                 window.Call("HidePagesTab", null, EventArgs.Empty);
                 Assert.DoesNotContain(pagesTab, tabs.TabPages.Cast<TabPage>());
 
-                window.Get<Button>("clearSendButton").PerformClick();
+                window.Get<Button>("closeLogButton").PerformClick();
                 Assert.DoesNotContain(serialTab, tabs.TabPages.Cast<TabPage>());
                 Assert.StartsWith("Log cleared", window.Get<RichTextBox>("logTextBox").Text);
                 window.Call("ToggleSerialTab", null, EventArgs.Empty);
