@@ -109,10 +109,10 @@ namespace SoundPatternRecognizer
 
 
             // Determine if the current items and the newly queried items differ
-            bool itemsEqual = ((PreviousPortNames.Except(curComPortName).Count() > 0 ||
+            bool itemsDiffer = ((PreviousPortNames.Except(curComPortName).Count() > 0 ||
                                 curComPortName.Except(PreviousPortNames).Count() > 0));
 
-            if (itemsEqual)
+            if (itemsDiffer)
             {
 
                 curComPortName = GetSortedPortNames();
@@ -287,47 +287,47 @@ namespace SoundPatternRecognizer
 
 
             // Set the titles and axis labels
-            myPane.Title.Text = TextResources.title_hithereigot;
+            myPane.Title.Text = TextResources.graph_title;
             myPane.XAxis.Title.Text = TextResources.x_title;
             myPane.YAxis.Title.Text = TextResources.y_title;
 
             // Make up some data points
-            PointPairList list = new PointPairList();
-            PointPairList list1 = new PointPairList(); //for max
-            PointPairList list2 = new PointPairList(); //for ball
+            PointPairList wavePoints = new PointPairList();
+            PointPairList firstPeakPoints = new PointPairList();
+            PointPairList secondPeakPoints = new PointPairList();
 
             int numSamples = waveReader.Data[0].Length;
 
             // Only the first channel is analyzed; any other channels of a stereo file are ignored.
-            int[] maxRes = getMax(waveReader.Data[0], 0, 0);
+            int[] firstPeak = getMax(waveReader.Data[0], 0, 0);
             double step = 1.0 / (double)waveReader.SampleRate;
             // Sample index times 1/SampleRate gives seconds; at 44100 Hz index 4410 is 0.1 s.
-            double xmax = (double)maxRes[0] * step;
-            int[] maxRes1 = getMax(waveReader.Data[0], maxRes[0], 1300);
-            double xmax1 = (double)maxRes1[0] * step;
+            double firstPeakTime = (double)firstPeak[0] * step;
+            int[] peakAfter = getMax(waveReader.Data[0], firstPeak[0], 1300);
+            double peakAfterTime = (double)peakAfter[0] * step;
 
-            int[] maxRes2 = getMaxReverse(waveReader.Data[0], 0, maxRes[0]);
-            double xmax2 = (double)maxRes2[0] * step;
+            int[] peakBefore = getMaxReverse(waveReader.Data[0], 0, firstPeak[0]);
+            double peakBeforeTime = (double)peakBefore[0] * step;
 
             // Whichever candidate is louder, the strong peak before the impact or the one after
             // it, becomes the second peak. Ties go to the later one.
-            if (maxRes2[1] > maxRes1[1])
+            if (peakBefore[1] > peakAfter[1])
             {
-                peakSeparation = Math.Abs(xmax2 - xmax);
+                peakSeparation = Math.Abs(peakBeforeTime - firstPeakTime);
 
-                list1.Add(xmax, Convert.ToDouble(maxRes[1]));
-                list2.Add(xmax2, Convert.ToDouble(maxRes2[1]));
-                firstPeakTimeBox.Text = Math.Round(xmax, 6).ToString();
-                secondPeakTimeBox.Text = Math.Round(xmax2, 6).ToString();
+                firstPeakPoints.Add(firstPeakTime, Convert.ToDouble(firstPeak[1]));
+                secondPeakPoints.Add(peakBeforeTime, Convert.ToDouble(peakBefore[1]));
+                firstPeakTimeBox.Text = Math.Round(firstPeakTime, 6).ToString();
+                secondPeakTimeBox.Text = Math.Round(peakBeforeTime, 6).ToString();
             }
             else
             {
-                peakSeparation = Math.Abs(xmax1 - xmax);
+                peakSeparation = Math.Abs(peakAfterTime - firstPeakTime);
 
-                list1.Add(xmax, Convert.ToDouble(maxRes[1]));
-                list2.Add(xmax1, Convert.ToDouble(maxRes1[1]));
-                firstPeakTimeBox.Text = Math.Round(xmax, 6).ToString();
-                secondPeakTimeBox.Text = Math.Round(xmax1, 6).ToString();
+                firstPeakPoints.Add(firstPeakTime, Convert.ToDouble(firstPeak[1]));
+                secondPeakPoints.Add(peakAfterTime, Convert.ToDouble(peakAfter[1]));
+                firstPeakTimeBox.Text = Math.Round(firstPeakTime, 6).ToString();
+                secondPeakTimeBox.Text = Math.Round(peakAfterTime, 6).ToString();
             }
 
             // Reads the target back from the text box, so the zero that preset 1 writes into
@@ -347,7 +347,7 @@ namespace SoundPatternRecognizer
             {
                 double x = (double)i * step;
                 double y = Convert.ToDouble(waveReader.Data[0].ElementAt(i));
-                list.Add(x, y);
+                wavePoints.Add(x, y);
                 ///this is a time consuming operation so let's show the progress
                 progressBar.Value = i;
 
@@ -358,9 +358,9 @@ namespace SoundPatternRecognizer
             // The curves are kept so that ClearResults and ClearGraph can empty them. Those
             // methods test waveCurve alone and assume the two peak curves were created with it.
             waveCurve =
-                myPane.AddCurve("", list, Color.Blue, SymbolType.None);
-            firstPeakCurve = myPane.AddCurve("", list1, Color.Red, SymbolType.Circle);
-            secondPeakCurve = myPane.AddCurve("", list2, Color.Green, SymbolType.Circle);
+                myPane.AddCurve("", wavePoints, Color.Blue, SymbolType.None);
+            firstPeakCurve = myPane.AddCurve("", firstPeakPoints, Color.Red, SymbolType.Circle);
+            secondPeakCurve = myPane.AddCurve("", secondPeakPoints, Color.Green, SymbolType.Circle);
             graphControl.AxisChange();
             // The stream opened by the caller is closed here once the data has been read.
             fs.Close();

@@ -128,15 +128,15 @@ namespace SoundPatternRecognizer
             if (selectedRow < 0 || selectedRow >= dataGrid.Rows.Count) return;
             // The count before the decrement is the divisor the current mean was built from, so it
             // must be read first.
-            int upTotal = recordCount;
+            int previousCount = recordCount;
             recordCount--;
-            double b = Convert.ToDouble(dataGrid.Rows[selectedRow].Cells[TextResources.intensity_column].Value);
-            double c = Convert.ToDouble(meanTextBox.Text);
+            double removedScore = Convert.ToDouble(dataGrid.Rows[selectedRow].Cells[TextResources.intensity_column].Value);
+            double oldMean = Convert.ToDouble(meanTextBox.Text);
             // The mean is rebuilt from the old mean times the old count minus the removed intensity
             // value. Example: mean 10 over 4 rows with intensity 6 removed gives (40 - 6) / 3 =
             // 11.333. When the last counted row goes, there is no mean and the box is emptied.
-            double d = System.Math.Round(((c * upTotal) - b) / recordCount, 3);
-            meanTextBox.Text = recordCount > 0 ? d.ToString() : "";
+            double newMean = System.Math.Round(((oldMean * previousCount) - removedScore) / recordCount, 3);
+            meanTextBox.Text = recordCount > 0 ? newMean.ToString() : "";
             if (dataGrid.CurrentCell != null)
             {
                 dataGrid.Rows.Remove(dataGrid.CurrentRow);

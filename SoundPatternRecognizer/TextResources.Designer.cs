@@ -21,7 +21,7 @@ namespace SoundPatternRecognizer
 
         internal static string lbl_drawing { get { return ResourceManager.GetString("lbl_drawing"); } }
         internal static string lbl_drawn { get { return ResourceManager.GetString("lbl_drawn"); } }
-        internal static string title_hithereigot { get { return ResourceManager.GetString("title_hithereigot"); } }
+        internal static string graph_title { get { return ResourceManager.GetString("graph_title"); } }
         internal static string x_title { get { return ResourceManager.GetString("x_title"); } }
         internal static string y_title { get { return ResourceManager.GetString("y_title"); } }
         internal static string num_column { get { return ResourceManager.GetString("num_column"); } }
