@@ -160,7 +160,7 @@ namespace SoundPatternRecognizer
 
         private void OnBrowseClick(object sender, EventArgs e)
         {
-            System.Windows.Forms.DialogResult dr = openFileDialog.ShowDialog();
+            openFileDialog.ShowDialog();
         }
 
         private void OnOpenWaveClick(object sender, EventArgs e)
@@ -203,7 +203,7 @@ namespace SoundPatternRecognizer
                 }
                 catch (Exception ex)
                 {
-                    DialogResult dr = System.Windows.Forms.MessageBox.Show("Cant open wav file" + ex.Message);
+                    System.Windows.Forms.MessageBox.Show("Cant open wav file" + ex.Message);
                 }
                 // AnalyzeWave closes the stream; this closes it when reading or analysing failed.
                 finally { if (fileStream != null) fileStream.Close(); }
@@ -300,14 +300,14 @@ namespace SoundPatternRecognizer
 
             // Only the first channel is analyzed; any other channels of a stereo file are ignored.
             int[] firstPeak = getMax(waveReader.Data[0], 0, 0);
-            double step = 1.0 / (double)waveReader.SampleRate;
+            double step = 1.0 / waveReader.SampleRate;
             // Sample index times 1/SampleRate gives seconds; at 44100 Hz index 4410 is 0.1 s.
-            double firstPeakTime = (double)firstPeak[0] * step;
+            double firstPeakTime = firstPeak[0] * step;
             int[] peakAfter = getMax(waveReader.Data[0], firstPeak[0], 1300);
-            double peakAfterTime = (double)peakAfter[0] * step;
+            double peakAfterTime = peakAfter[0] * step;
 
             int[] peakBefore = getMaxReverse(waveReader.Data[0], 0, firstPeak[0]);
-            double peakBeforeTime = (double)peakBefore[0] * step;
+            double peakBeforeTime = peakBefore[0] * step;
 
             // Whichever candidate is louder, the strong peak before the impact or the one after
             // it, becomes the second peak. Ties go to the later one.
@@ -345,7 +345,7 @@ namespace SoundPatternRecognizer
             //Add the data to list
             for (int i = 0; i < numSamples; i++)
             {
-                double x = (double)i * step;
+                double x = i * step;
                 double y = Convert.ToDouble(waveReader.Data[0].ElementAt(i));
                 wavePoints.Add(x, y);
                 ///this is a time consuming operation so let's show the progress
@@ -404,9 +404,7 @@ namespace SoundPatternRecognizer
 
         private void OnPresetChanged(object sender, EventArgs e)
         {
-            int b = presetComboBox.SelectedIndex;
-
-            switch (b)
+            switch (presetComboBox.SelectedIndex)
             {
                 case 0:
                     referenceTextBox.Text = "0.025";
@@ -557,7 +555,7 @@ namespace SoundPatternRecognizer
             }
             catch (Exception ex)
             {
-                DialogResult dr = System.Windows.Forms.MessageBox.Show("Cant open wav file" + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Cant open wav file" + ex.Message);
             }
             finally { if (fileStream != null) fileStream.Close(); }
         }

@@ -53,7 +53,7 @@ namespace SoundPatternRecognizer
                 else
                 {
                     tabs.SelectedTab = serialTab;
-                    DialogResult dr = MessageBox.Show(this, "Device currently not connected"+"\r\n"+"Please Connect USB Cable Again", "Error System", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(this, "Device currently not connected"+"\r\n"+"Please Connect USB Cable Again", "Error System", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     // Unchecking stops the recording that has already begun and resets the box.
                     checkBox.Checked = false;
                     return;
@@ -154,7 +154,7 @@ namespace SoundPatternRecognizer
             // BrowseFolder.
             System.Diagnostics.ProcessStartInfo startinfo = new System.Diagnostics.ProcessStartInfo(Application.StartupPath + "\\" + "SR-BALL-APP-000-v6.1.1-20211204.exe");
             pro.StartInfo = startinfo;
-            bool started = pro.Start();
+            pro.Start();
         }
 
         private void OnRecordPanelPaint(object sender, PaintEventArgs e)
@@ -184,10 +184,9 @@ namespace SoundPatternRecognizer
             // elsewhere resets the flag too.
             if (pagesTabShown == 0)
             {
-                int tabCounts = tabs.TabPages.Count;
                 // With only the first tab present the new page goes second. Otherwise it goes
                 // third, after whatever page holds index 1.
-                if (tabCounts == 1)
+                if (tabs.TabPages.Count == 1)
                 {
                     tabs.TabPages.Insert(1, pagesTab);
                 }
@@ -210,8 +209,7 @@ namespace SoundPatternRecognizer
         {
             if (serialTabShown == 0)
             {
-                int tabCounts = tabs.TabPages.Count;
-                if (tabCounts == 1)
+                if (tabs.TabPages.Count == 1)
                 {
                     tabs.TabPages.Insert(1, serialTab);
                 }

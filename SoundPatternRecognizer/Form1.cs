@@ -186,9 +186,9 @@ namespace SoundPatternRecognizer
             // The results table has the columns Time (Int32) and Orginal, Length and Press
             // (Double). Rows added elsewhere must match these names and types.
             dtSound.Columns.Add("Time", Type.GetType("System.Int32"));
-            DataColumn aa =dtSound.Columns.Add("Orginal", Type.GetType("System.Double"));
+            dtSound.Columns.Add("Orginal", Type.GetType("System.Double"));
             dtSound.Columns.Add("Length", Type.GetType("System.Double"));
-            DataColumn ps =dtSound.Columns.Add("Press", Type.GetType("System.Double"));
+            dtSound.Columns.Add("Press", Type.GetType("System.Double"));
 
            
             Results.Tables.Add(dtSound);
@@ -264,7 +264,7 @@ namespace SoundPatternRecognizer
             }
             else
             {
-                DialogResult result = MessageBox.Show(this,"BM_NO_COM_PORTS_INSTALLED",
+                MessageBox.Show(this,"BM_NO_COM_PORTS_INSTALLED",
                                          "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // Called from the constructor: the form closes once it is loaded, as closing it
                 // before it is shown would dispose it under Application.Run.
@@ -314,7 +314,7 @@ namespace SoundPatternRecognizer
                     // "7E 02 ".
                     AppendLog(LogMsgType.Outgoing, ToHexString(data) + "\n");
                 }
-                catch (FormatException ex)
+                catch (FormatException)
                 {
                     // Inform the user if the hex string was malformed
                     AppendLog(LogMsgType.Error, "ERROR: " + sendBox.Text + "\n");
@@ -352,7 +352,7 @@ namespace SoundPatternRecognizer
             {
                 // A pair that is not valid base-16 also throws FormatException. An empty or
                 // all-space input gives an empty array and nothing is written.
-                buffer[i / 2] = (byte)Convert.ToByte(s.Substring(i, 2), 16);
+                buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
             }
             return buffer;
         }
@@ -460,7 +460,7 @@ namespace SoundPatternRecognizer
                 catch (ArgumentException) { error = true; }
 
                 if (error) {
-                    DialogResult result = MessageBox.Show(this, "BM_NO_COM_PORTS_INSTALLED",
+                    MessageBox.Show(this, "BM_NO_COM_PORTS_INSTALLED",
                                                             "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error); }
                 else {
                     // Refreshes the pin indicators for the newly opened port before the DTR and
@@ -513,7 +513,7 @@ namespace SoundPatternRecognizer
                 // Create a byte array buffer to hold the incoming data
                 byte[] buffer = new byte[bytes];
                 // Read the data from the port and store it in our buffer
-                int bytesread = serialPort.Read(buffer, 0, bytes);
+                serialPort.Read(buffer, 0, bytes);
                 // Show the user the incoming data in hex format
                 AppendLog(LogMsgType.Incoming, ToHexString(buffer));
             }

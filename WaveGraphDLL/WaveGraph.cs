@@ -44,7 +44,7 @@ namespace WaveGraphDLL
                 WaveAverage = wave != null && wave.Length > 0 ? (int)Math.Round(wave.Average()) : 0;
                 // Invalidating the parent's area makes the parent repaint what lies behind this
                 // control before it is drawn again.
-                if (!(Parent == null)) Parent.Invalidate(Bounds, true);
+                if (Parent != null) Parent.Invalidate(Bounds, true);
             }
         }
 
@@ -59,7 +59,7 @@ namespace WaveGraphDLL
             set
             {
                 opacity = value;
-                if (!(Parent == null)) Parent.Invalidate(Bounds, true);
+                if (Parent != null) Parent.Invalidate(Bounds, true);
             }
         }
 
@@ -114,7 +114,7 @@ namespace WaveGraphDLL
                 }
                 int middle = r.Top + (int)Math.Round((double)r.Height / 2);
                 // Samples per pixel column, e.g. 1000 samples over 250 pixels gives 4.
-                double ratioX = (double)wave.Length / (double)(r.Width + 1);
+                double ratioX = (double)wave.Length / (r.Width + 1);
                 int valueRendered = (int)Math.Ceiling(ratioX);
                 int valueRenderedIndex = 0;
                 // At most one sample per column: a line is drawn from the previous point,
@@ -177,7 +177,7 @@ namespace WaveGraphDLL
 
         protected override void OnBackColorChanged(EventArgs e)
         {
-            if (!(Parent == null)) Parent.Invalidate(Bounds, true);
+            if (Parent != null) Parent.Invalidate(Bounds, true);
             base.OnBackColorChanged(e);
         }
 
