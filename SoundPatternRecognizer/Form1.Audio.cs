@@ -408,14 +408,14 @@ namespace SoundPatternRecognizer
             {
                 case 0:
                     referenceTextBox.Text = "0.025";
-                    // Unlike the other presets, preset 1 sets targetDistance to 0 while showing
-                    // 0.025 as the reference.
                     targetDistance = 0.025;
                     detailTextBox.Text = "0.009";
                     noteTextBox.Text = "249";
                     break;
                 case 1:
                     referenceTextBox.Text = "0.025";
+                    // Unlike the other presets, preset 1 sets targetDistance to 0 while showing
+                    // 0.025 as the reference.
                     targetDistance = 0;
                     detailTextBox.Text = "0.009";
                     noteTextBox.Text = "243";
