@@ -88,7 +88,7 @@ namespace WaveGraphDLL
                 Color bg = Parent.BackColor;
                 // Maps percent to alpha, e.g. opacity 50 gives 50 * 255 / 100 = 127.
                 this.alpha = Opacity * 255 / 100;
-                SolidBrush bgColor;
+                SolidBrush bgBrush;
                 // While dragging, the parent does not repaint behind the control, so the back
                 // colour is blended with the parent colour by hand and filled fully opaque.
                 if (drag)
@@ -104,13 +104,13 @@ namespace WaveGraphDLL
                     }
                     else rgb = bg;
                     this.alpha = 255;
-                    bgColor = new SolidBrush(Color.FromArgb(this.alpha, rgb));
+                    bgBrush = new SolidBrush(Color.FromArgb(this.alpha, rgb));
                 }
-                else bgColor = new SolidBrush(Color.FromArgb(this.alpha, this.BackColor));
+                else bgBrush = new SolidBrush(Color.FromArgb(this.alpha, this.BackColor));
                 Pen pen = new Pen(this.ForeColor);
-                if (this.BackColor != Color.Transparent | drag)
+                if (this.BackColor != Color.Transparent || drag)
                 {
-                    g.FillRectangle(bgColor, r);
+                    g.FillRectangle(bgBrush, r);
                 }
                 int middle = r.Top + (int)Math.Round((double)r.Height / 2);
                 // Samples per pixel column, e.g. 1000 samples over 250 pixels gives 4.
@@ -170,7 +170,7 @@ namespace WaveGraphDLL
                         }
                     }
                 pen.Dispose();
-                bgColor.Dispose();
+                bgBrush.Dispose();
                 base.OnPaint(e);
             }
         }
