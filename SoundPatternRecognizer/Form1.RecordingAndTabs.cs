@@ -170,7 +170,6 @@ namespace SoundPatternRecognizer
         private void HidePagesTab(object sender, EventArgs e)
         {
             tabs.TabPages.Remove(pagesTab);
-            pagesTabShown = 0;
         }
 
         private void OnPagesPanelPaint(object sender, PaintEventArgs e)
@@ -180,9 +179,9 @@ namespace SoundPatternRecognizer
 
         private void TogglePagesTab(object sender, EventArgs e)
         {
-            // 0 means hidden and 1 means shown. The flag must track the page, so removing it
-            // elsewhere resets the flag too.
-            if (pagesTabShown == 0)
+            // Whether a page is shown is read from the tab control, so a page removed elsewhere
+            // counts as hidden.
+            if (!tabs.TabPages.Contains(pagesTab))
             {
                 // With only the first tab present the new page goes second. Otherwise it goes
                 // third, after whatever page holds index 1.
@@ -195,19 +194,17 @@ namespace SoundPatternRecognizer
                     tabs.TabPages.Insert(2, pagesTab);
                 }
                 tabs.SelectedTab = pagesTab;
-                pagesTabShown = 1;
             }
             else
             {
                 tabs.TabPages.Remove(pagesTab);
-                pagesTabShown = 0;
             }
 
         }
 
         private void ToggleSerialTab(object sender, EventArgs e)
         {
-            if (serialTabShown == 0)
+            if (!tabs.TabPages.Contains(serialTab))
             {
                 if (tabs.TabPages.Count == 1)
                 {
@@ -218,12 +215,10 @@ namespace SoundPatternRecognizer
                     tabs.TabPages.Insert(2, serialTab);
                 }
                 tabs.SelectedTab = serialTab;
-                serialTabShown = 1;
             }
             else
             {
                 tabs.TabPages.Remove(serialTab);
-                serialTabShown = 0;
             }
         }
 

@@ -51,9 +51,6 @@ namespace SoundPatternRecognizer
         int bufferCounter;
         public DateTime currentLicenceDate;
         bool enterPressed;
-        int pagesTabShown;
-        // The serial tab is shown at start.
-        int serialTabShown = 1;
 
         private IContainer components;
         private OpenFileDialog openFileDialog;
@@ -395,7 +392,6 @@ namespace SoundPatternRecognizer
             // is removed.
             AppendLog(LogMsgType.Normal, string.Format(LOG_CLEARED_MESSAGE, DateTime.Now));
             tabs.TabPages.Remove(serialTab);
-            serialTabShown = 0;
         }
 
         private void OnFormClosing(object sender, FormClosingEventArgs e)
